@@ -1,0 +1,9 @@
+namespace Player
+{
+    public static partial class Scenes
+    {
+        private static void BuildMain()
+        {
+        }
+    }
+}
