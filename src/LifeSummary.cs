@@ -57,7 +57,7 @@ public class LifeSummary : MonoBehaviour, IPointerClickHandler
         if (data.GotoJailCount == 0)
             content += "然而由于你有很强的安全意识，并没有人发现你捡钱有什么奇怪的地方。";
         else
-            content += $"但你在捡东西的时候，总有人认为你在偷东西，你总共被警察抓获{data.GotoJailCount}次" + (data.JailYears > 0 ? $"，被判有期徒刑累计达{Utilty.TimeText(data.JailYears)}。" : "。");
+            content += $"但你在捡东西的时候，总有人认为你在偷东西，你总共被警察抓获{data.GotoJailCount}次" + (data.JailYears > 0 ? $"，被判有期徒刑累计达{Utilty.TimeText(data.JailYears * 12)}。" : "。");
         content += "\n\n";
         if (data.GotGirls.Count > 0)
         {

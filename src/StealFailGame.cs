@@ -44,7 +44,7 @@ public class StealFailGame : MonoBehaviour, IBeginDragHandler, IEventSystemHandl
     {
         isRunning = false;
         ButtonLeft.onClick.AddListener(() => { SetThiefPos(Math.Max(0, thiefPos - 1)); });
-        ButtonRight.onClick.AddListener(() => { SetThiefPos(Math.Min(3, thiefPos + 1)); });
+        ButtonRight.onClick.AddListener(() => { SetThiefPos(Math.Min(2, thiefPos + 1)); });
         yield return new WaitForSeconds(0.5f);
         Game game = FindObjectOfType<Game>();
         if (GameData.Instance.AvoidPunishmentTimes > 0)
@@ -525,7 +525,7 @@ public class StealFailGame : MonoBehaviour, IBeginDragHandler, IEventSystemHandl
         // neighbouring lane.
         if (Mathf.Abs(currentX - startX) > 1)
         {
-            SetThiefPos(Math.Max(0, Math.Min(currentX > startX ? thiefPos + 1 : thiefPos - 1, 3)));
+            SetThiefPos(Math.Max(0, Math.Min(currentX > startX ? thiefPos + 1 : thiefPos - 1, 2)));
         }
     }
 
