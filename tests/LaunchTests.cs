@@ -1,0 +1,19 @@
+using UnityEngine;
+using Xunit;
+
+public class LaunchTests : Play
+{
+    [Fact]
+    public void FirstLaunchShowsTheIntroAndTheNextGoesStraightToMain()
+    {
+        Engine.Start("Splash");
+        Assert.Contains("Canvas/Splash/Image/Text", Look());
+        Wait(2.5f);
+        Assert.Contains("[scene] Start", Output.ToString());
+
+        Relaunch();
+        Engine.Start("Splash");
+        Wait(2.5f);
+        Assert.EndsWith("[scene] Main\n", Output.ToString());
+    }
+}
