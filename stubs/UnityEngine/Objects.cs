@@ -50,7 +50,7 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Object
         {
-            foreach (var root in Engine.roots.ToArray())
+            foreach (var root in Engine.roots.Where(r => r.active).ToArray())
                 foreach (var c in root.GetComponentsInChildren<Component>())
                     if (c is T t)
                         return t;
@@ -123,10 +123,11 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
+        /// <summary>Searches this object whatever its state, then its active children, or all with includeInactive.</summary>
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             var list = new List<T>();
-            Collect(this, includeInactive || activeInHierarchy, includeInactive, list);
+            Collect(this, true, includeInactive, list);
             return list.ToArray();
         }
 
