@@ -19,8 +19,10 @@ public abstract class Play
 
     protected Play()
     {
+        Engine.Reset();
         Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory().FullName);
         Engine.Out = Output;
+        HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:9");
         Relaunch();
         UnityEngine.Random.InitState(7);
         if (!registered)
@@ -28,7 +30,13 @@ public abstract class Play
         registered = true;
     }
 
+    protected const string NextYear = "Canvas/MainManager/NextYearContainer/NextYearButton";
+    protected const string OK = "Canvas/AlertDialog(Clone)/ButtonOK";
+    protected const string Confirm = "Canvas/ConfirmDialog(Clone)/ButtonConfirm";
+
     protected static GameData Data => GameData.Instance;
+
+    protected static void Tab(string button) => Click("Canvas/MainManager/TabButtons/" + button);
 
     /// <summary>Ends the run (the game saves on quit) and forgets everything but what was saved.</summary>
     protected static void Relaunch()
@@ -50,9 +58,9 @@ public abstract class Play
     protected static void StartMain(Action<GameData> setUp = null)
     {
         Achievements.Instance.NotFirstPlay = true;
-        Engine.Start("Main");
+        Game.Create();
         setUp?.Invoke(Data);
-        Engine.Frame();
+        Engine.Start("Main");
     }
 
     /// <summary>The path of the first object whose line in look contains text.</summary>
@@ -66,11 +74,9 @@ public sealed class ServerFixture : IDisposable
 {
     private readonly WebApplication app = GameServer.GameServerHost.Build("http://127.0.0.1:0");
 
-    public ServerFixture()
-    {
-        app.StartAsync().Wait();
-        HttpClient.DefaultProxy = new WebProxy(app.Urls.First());
-    }
+    public ServerFixture() => app.StartAsync().Wait();
+
+    public IWebProxy Proxy => new WebProxy(app.Urls.First());
 
     public void Dispose() => app.StopAsync().Wait();
 }
