@@ -60,7 +60,7 @@ namespace UnityEngine
 
         internal static readonly List<GameObject> roots = new List<GameObject>();
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
-        internal static int frameCount, assetDepth, suspended;
+        internal static int frameCount, assetDepth, suspended, loadedAtFrame;
         private static readonly List<Coroutine> coroutines = new List<Coroutine>();
         private static readonly List<GameObject> toDestroy = new List<GameObject>();
         private static readonly List<AsyncOperation> loads = new List<AsyncOperation>();
@@ -310,6 +310,7 @@ namespace UnityEngine
                 suspended--;
             }
             load.isDone = true;
+            loadedAtFrame = frameCount;
             foreach (var root in roots.ToArray())
                 Sync(root);
         }
@@ -502,6 +503,14 @@ namespace UnityEngine
                 Describe(child, path + "/" + name, text);
         }
 
+        /// <summary>The frame after a command; when it loaded a scene, that scene's first frame too, so its Start has run.</summary>
+        private static void Settle()
+        {
+            Frame();
+            if (loadedAtFrame == frameCount)
+                Frame();
+        }
+
         private static GameObject Target(string path)
         {
             var go = Find(path);
@@ -536,7 +545,7 @@ namespace UnityEngine
             var pointer = Pointer(go);
             foreach (var h in handlers)
                 Call(() => { h.OnPointerClick(pointer); return null; });
-            Frame();
+            Settle();
         }
 
         public static void Type(string path, string text)
@@ -546,7 +555,7 @@ namespace UnityEngine
                 field.text = text;
             else
                 Print("no input field at " + path);
-            Frame();
+            Settle();
         }
 
         /// <summary>Begin, five drag steps, the click that Unity sends on release when the press was on the dragged object, end.</summary>
@@ -577,7 +586,7 @@ namespace UnityEngine
             foreach (var h in Handlers<IEndDragHandler>(dragged))
                 Call(() => { h.OnEndDrag(pointer); return null; });
             pointer.dragging = false;
-            Frame();
+            Settle();
         }
     }
 }
