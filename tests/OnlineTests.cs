@@ -1,5 +1,6 @@
 using System.Net.Http;
 using System.Text;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -32,10 +33,10 @@ public class OnlineTests : Play, IClassFixture<ServerFixture>
     }
 
     [Fact]
-    public void TheLifeSummaryTellsTheStoryRegistersANameUploadsAndReplays()
+    public async Task TheLifeSummaryTellsTheStoryRegistersANameUploadsAndReplays()
     {
-        new HttpClient().PostAsync("http://game-server.example:8000//create_account",
-            new StringContent("{\"name\":\"重名\"}", Encoding.UTF8, "application/json")).Wait();
+        await new HttpClient().PostAsync("http://game-server.example:8000//create_account",
+            new StringContent("{\"name\":\"重名\"}", Encoding.UTF8, "application/json"));
         StartMain(d => (d.Age, d.JailYears, d.GotoJailCount, d.ChildrenHighCount) = (69, 2, 1, 5));
         Click(NextYear);
         Click("Canvas/LifeSummary(Clone)");

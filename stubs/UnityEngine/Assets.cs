@@ -30,17 +30,7 @@ namespace UnityEngine
     /// <summary>Plays nothing; prints the name of the clip it would play.</summary>
     public class AudioSource : Behaviour
     {
-        public AudioClip clip;
-
-        public void Play() => PlayOneShot(clip);
-
         public void PlayOneShot(AudioClip audioClip) => Engine.Print("[sound] " + audioClip?.name);
-
-        internal override void CopyFrom(Component original)
-        {
-            base.CopyFrom(original);
-            clip = ((AudioSource)original).clip;
-        }
     }
 
     public static class Resources
@@ -86,16 +76,6 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) ? v.ToString() : defaultValue;
 
         public static void SetString(string key, string value) => Values[key] = value;
-
-        public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out var v) ? Convert.ToInt32(v) : defaultValue;
-
-        public static void SetInt(string key, int value) => Values[key] = value;
-
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-
-        public static void DeleteKey(string key) => Values.Remove(key);
-
-        public static void DeleteAll() => Values.Clear();
 
         public static void Save()
         {

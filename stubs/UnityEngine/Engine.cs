@@ -100,7 +100,7 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (var root in roots.ToArray())
-                MarkDestroyed(root, false);
+                MarkDestroyed(root);
             roots.Clear();
             behaviours.Clear();
             coroutines.Clear();
@@ -134,7 +134,7 @@ namespace UnityEngine
 
         public static void Wait(float seconds)
         {
-            for (int i = 0; i < Math.Round(seconds / FrameTime); i++)
+            for (var frames = Math.Round(seconds / FrameTime); frames > 0; frames--)
                 Frame();
         }
 
@@ -323,10 +323,10 @@ namespace UnityEngine
             Sync(go);
             go.transform.SetParent(null);
             roots.Remove(go);
-            MarkDestroyed(go, true);
+            MarkDestroyed(go);
         }
 
-        private static void MarkDestroyed(GameObject go, bool notify)
+        private static void MarkDestroyed(GameObject go)
         {
             go.destroyed = true;
             foreach (var c in go.components)
@@ -336,12 +336,10 @@ namespace UnityEngine
                 {
                     behaviours.Remove(mb);
                     StopCoroutines(mb, null);
-                    if (mb.awoken && notify)
-                        Send(mb, "OnDestroy");
                 }
             }
             foreach (var child in go.transform.children)
-                MarkDestroyed(child.gameObject, notify);
+                MarkDestroyed(child.gameObject);
         }
 
         /// <summary>

@@ -36,8 +36,6 @@ namespace UnityEngine
 
         public override string ToString() => name;
 
-        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null);
-
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Engine.Clone(original, parent);
 
         public static void Destroy(Object obj) => Engine.Destroy(obj);
@@ -64,10 +62,6 @@ namespace UnityEngine
         internal bool active = true, isAsset, keep;
 
         public Transform transform { get; private set; }
-
-        public GameObject() : this("New Game Object")
-        {
-        }
 
         public GameObject(string name, params Type[] components)
         {
@@ -102,16 +96,6 @@ namespace UnityEngine
 
         public Component AddComponent(Type type)
         {
-            if (type == typeof(RectTransform) && !(transform is RectTransform))
-            {
-                var rect = new RectTransform { gameObject = this, parentTransform = transform.parentTransform };
-                rect.children.AddRange(transform.children);
-                rect.children.ForEach(c => c.parentTransform = rect);
-                if (rect.parentTransform != null)
-                    rect.parentTransform.children[rect.parentTransform.children.IndexOf(transform)] = rect;
-                components[0] = transform = rect;
-                return rect;
-            }
             var component = (Component)Activator.CreateInstance(type, true);
             component.gameObject = this;
             components.Add(component);
@@ -213,7 +197,7 @@ namespace UnityEngine
         public static void print(object message) => Debug.Log(message);
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform parentTransform;
         internal readonly List<Transform> children = new List<Transform>();
@@ -257,8 +241,6 @@ namespace UnityEngine
             }
             return current;
         }
-
-        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
         internal override void CopyFrom(Component original)
         {

@@ -15,7 +15,6 @@ namespace UnityEngine
         }
 
         public static Vector2 zero => new Vector2(0, 0);
-        public static Vector2 one => new Vector2(1, 1);
         public float magnitude => (float)Math.Sqrt(x * x + y * y);
 
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
@@ -140,7 +139,6 @@ namespace UnityEngine
     {
         public static float deltaTime => Engine.FrameTime;
         public static float time => Engine.frameCount * Engine.FrameTime;
-        public static int frameCount => Engine.frameCount;
     }
 
     public static class Debug

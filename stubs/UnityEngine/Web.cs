@@ -28,7 +28,7 @@ namespace UnityEngine.Networking
     {
     }
 
-    public class UnityWebRequest : IDisposable
+    public class UnityWebRequest
     {
         public static TimeSpan Timeout = TimeSpan.FromSeconds(5);
 
@@ -46,7 +46,6 @@ namespace UnityEngine.Networking
         public bool isNetworkError { get; private set; }
         public bool isHttpError { get; private set; }
         public long responseCode { get; private set; }
-        public string error { get; private set; }
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerBuffer() };
 
@@ -68,20 +67,14 @@ namespace UnityEngine.Networking
                 using var response = client.Send(request);
                 responseCode = (long)response.StatusCode;
                 isHttpError = responseCode >= 400;
-                error = isHttpError ? "HTTP/1.1 " + responseCode : null;
                 if (downloadHandler != null)
                     downloadHandler.text = Encoding.UTF8.GetString(response.Content.ReadAsByteArrayAsync().Result);
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 isNetworkError = true;
-                error = e.Message;
             }
             return new AsyncOperation { isDone = true };
-        }
-
-        public void Dispose()
-        {
         }
     }
 }
