@@ -108,7 +108,7 @@ namespace UnityEngine
             loads.Clear();
             loaded.Clear();
             Errors.Clear();
-            frameCount = suspended = assetDepth = 0;
+            frameCount = suspended = assetDepth = loadedAtFrame = 0;
             PlayerPrefs.Reload();
         }
 
