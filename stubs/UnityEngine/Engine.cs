@@ -529,6 +529,13 @@ namespace UnityEngine
             return new T[0];
         }
 
+        /// <summary>Sends one pointer event to each handler; an exception is logged as Unity's event system does.</summary>
+        private static void Each<T>(T[] handlers, Action<T> send)
+        {
+            foreach (var h in handlers)
+                Call(() => { send(h); return null; });
+        }
+
         private static PointerEventData Pointer(GameObject go) =>
             new PointerEventData { position = go.transform.position, pointerId = -1 };
 
@@ -541,8 +548,7 @@ namespace UnityEngine
             if (handlers.Length == 0)
                 Print("nothing to click at " + path);
             var pointer = Pointer(go);
-            foreach (var h in handlers)
-                Call(() => { h.OnPointerClick(pointer); return null; });
+            Each(handlers, h => h.OnPointerClick(pointer));
             Settle();
         }
 
@@ -569,20 +575,16 @@ namespace UnityEngine
             var pointer = Pointer(go);
             var start = pointer.position;
             pointer.dragging = true;
-            foreach (var h in Handlers<IBeginDragHandler>(dragged))
-                Call(() => { h.OnBeginDrag(pointer); return null; });
+            Each(Handlers<IBeginDragHandler>(dragged), h => h.OnBeginDrag(pointer));
             for (int i = 1; i <= 5; i++)
             {
                 pointer.position = start + new Vector2(dx, dy) * (i / 5f);
-                foreach (var h in draggers)
-                    Call(() => { h.OnDrag(pointer); return null; });
+                Each(draggers, h => h.OnDrag(pointer));
             }
             var clicked = Handlers<IPointerClickHandler>(go);
             if (clicked.Length > 0 && (clicked[0] as Component).gameObject == dragged)
-                foreach (var h in clicked)
-                    Call(() => { h.OnPointerClick(pointer); return null; });
-            foreach (var h in Handlers<IEndDragHandler>(dragged))
-                Call(() => { h.OnEndDrag(pointer); return null; });
+                Each(clicked, h => h.OnPointerClick(pointer));
+            Each(Handlers<IEndDragHandler>(dragged), h => h.OnEndDrag(pointer));
             pointer.dragging = false;
             Settle();
         }
