@@ -99,10 +99,13 @@ public class GotoJail : MonoBehaviour, IPointerClickHandler
         if (gameData.Health <= 0)
         {
             gameData.DiedInJail = true;
+            // A fatal punishment ends the life here; at 70 or older the Age setter has already
+            // opened the summary.
+            if (gameData.Age < 70)
+                LifeSummary.Create();
         }
-
         // At 70 or older the scene is not reloaded, leaving the game-over flow to other code.
-        if (gameData.Age < 70)
+        else if (gameData.Age < 70)
         {
 
             SceneManager.LoadScene("Main");

@@ -220,7 +220,7 @@ public class StealTests : Play
         Assert.NotNull(Engine.Find("Canvas/MainManager"));
     }
 
-    /// A bigger haul fills Text2 and sentences value/1000 months, a fine of the picked-up value and (int)log10(value)*2 health; warnings guard a life sentence and a fatal drop.
+    /// A bigger haul fills Text2 and sentences value/1000 months, a fine of the picked-up value and (int)log10(value)*2 health; warnings guard a life sentence and a fatal drop, and accepting a fatal drop ends the life in the summary.
     [Fact]
     public void BigTheftSentenceAndItsWarnings()
     {
@@ -240,16 +240,26 @@ public class StealTests : Play
         Assert.Equal((953_300L, 91, 70L, 4L, true), (Data.Money, Data.Health, Data.Age, Data.JailYears, Data.StayAtJailForever));
         Assert.NotNull(Engine.Find(Sm));
 
-        Data.Health = 6;
+        (Data.Health, Data.Age, Data.StayAtJailForever) = (6, 60, false);
         Manager.Jail();
         Click(Jail + "#2");
         Wait(0.8f);
         Assert.Contains("赃物0元，没捡成的东西值4,000元。法院判你入狱2个月", Look(Jail + "#2/Text2"));
         Click(Jail + "#2/Button");
         Assert.Contains("健康值过低", Look(Ask));
+        Click(Ask + "/ButtonCancel");
+        Click("Canvas/LifeSummary(Clone)#2");
+        Wait(3);
+        Assert.Contains("你在60岁时因犯盗窃罪被判入狱，最后病死在监狱里", Look("Canvas/LifeSummary(Clone)#2/Text"));
+        Assert.Null(Engine.Find("Canvas/MainManager"));
+
+        Manager.Jail();
+        Click(Jail + "#3");
+        Wait(0.8f);
+        Click(Jail + "#3/Button");
         Click(Confirm);
         Assert.Contains("[ad]", Output.ToString());
-        Assert.Equal((6, 70L), (Data.Health, Data.Age));
+        Assert.Equal((0, 60L), (Data.Health, Data.Age));
         Assert.NotNull(Engine.Find("Canvas/MainManager"));
     }
 
