@@ -69,7 +69,7 @@ public class Game : MonoBehaviour
     IEnumerator Upload()
     {
         var data = GameData.Instance;
-        UnityWebRequest www = new UnityWebRequest("http://game-server.example:8000//upload_records", "POST");
+        using UnityWebRequest www = new UnityWebRequest("http://game-server.example:8000//upload_records", "POST");
         JObject payload = new JObject();
         payload["name"] = Achievements.Instance.UserName;
         // Months in prison, counting the months not yet making a whole year.

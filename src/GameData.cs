@@ -120,16 +120,16 @@ public class GameData
     public void Init()
     {
         Age = 20;
-        Strength = 999999;
+        Strength = 100;
         StrengthCapacity = 100;
-        Health = 999999;
+        Health = 100;
         BagWeightCapacity = 999999;
         EquipmentCapacity = 4;
         InventoryCapacity = 15;
 
         Maps[0] = true;
-        Maps[1] = true;
-        Maps[2] = true;
+        Maps[1] = false;
+        Maps[2] = false;
 
         GenerateBuyItems();
         UpdateMarketNeeds();

@@ -38,7 +38,7 @@ public class InputUsernameDialog : Dialog
         // Disabled during the request so the name is not submitted twice.
         ButtonConfirm.interactable = false;
         ButtonConfirm.GetComponentInChildren<Text>().text = "上传中";
-        UnityWebRequest www = new UnityWebRequest("http://game-server.example:8000//create_account", "POST");
+        using UnityWebRequest www = new UnityWebRequest("http://game-server.example:8000//create_account", "POST");
         JObject payload = new JObject();
         payload["name"] = username;
         www.uploadHandler = new UploadHandlerRaw(Encoding.UTF8.GetBytes(payload.ToString()));

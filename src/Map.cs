@@ -21,6 +21,8 @@ public class Map : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandl
 
     public void OnBeginDrag(PointerEventData eventData)
     {
+        if (pointerId != -1)
+            return;
         backingAnim?.Kill();
 
         // Stores the pointer position relative to the map's current offset from center, so a drag

@@ -154,7 +154,7 @@ public class TabMarket : Tab
             var SellItemTemplate = SellItems.GetChild(0);
             var SellItemTempletHeight = (SellItemTemplate as RectTransform).sizeDelta.y;
             for (int i = 1; i < SellItems.childCount; ++i) Destroy(SellItems.GetChild(i).gameObject);
-            SellPanel.Find("Items/Nothing").gameObject.SetActive(data.Inventory.Count == 0);
+            SellPanel.Find("Items/Nothing").gameObject.SetActive(!data.Inventory.Any(kv => data.GetItemSellPrice(kv.Item1) > 0));
             (SellPanel.Find("Items") as RectTransform).sizeDelta = new Vector2((SellPanel.Find("Items") as RectTransform).sizeDelta.x, SellPanel2Height)
                 + new Vector2(0, data.Inventory.Count(kv => data.GetItemSellPrice(kv.Item1) > 0) * SellItemTempletHeight);
             for (int i = 0; i < data.Inventory.Count; ++i)

@@ -56,7 +56,7 @@ public abstract class TabRank_Base : Tab
         if(Achievements.Instance.UserName != null){
             url += "?name="+UnityWebRequest.EscapeURL(Achievements.Instance.UserName);
         }
-        var www = UnityWebRequest.Get(url);
+        using var www = UnityWebRequest.Get(url);
         yield return www.SendWebRequest();
         StopCoroutine("ShowLoading");
         Loading.gameObject.SetActive(false);

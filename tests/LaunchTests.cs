@@ -15,5 +15,7 @@ public class LaunchTests : Play
         Engine.Start("Splash");
         Wait(2.5f);
         Assert.EndsWith("[scene] Main\n", Output.ToString());
+        Assert.Contains("Status/Strength \"100/100\"", Look());
+        Assert.Contains("Status/Health \"100/100\"", Look());
     }
 }

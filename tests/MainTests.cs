@@ -116,7 +116,7 @@ public class MainTests : Play
             d.Money = 100;
             d.MyChildren.Add(new Child { Name = "孩子1", Age = 20, Level = 1, WillSteal = true });
             d.MyChildren.Add(new Child { Name = "孩子2", Age = 20, Level = 1, WillSteal = true });
-            UnityEngine.Random.InitState(62);
+            UnityEngine.Random.InitState(478);
         });
         Click(NextYear);
         Assert.Contains("孩子2在捡东西的时候被抓住了", Look());

@@ -14,9 +14,11 @@ public class StealTests : Play
 
     private static MapData Map => (MapData)typeof(StealManager).GetField("mapData", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Manager);
 
+    /// Enters the map with a fixed seed, so its crowds and items don't hang on what the new life drew.
     private static void Enter(int map, Action<GameData> setUp = null)
     {
-        StartMain(setUp);
+        StartMain(d => { d.Maps[map - 1] = true; setUp?.Invoke(d); });
+        UnityEngine.Random.InitState(13925);
         Click(MapButton + map);
     }
 
@@ -37,12 +39,13 @@ public class StealTests : Play
 
     private static float ThiefX => ((RectTransform)Engine.Find(Fail + "/Game/GamePanel/Thief").transform).anchoredPosition.x;
 
-    /// A locked map asks its price, refuses when money is short, and once paid its button enters the Steal scene.
+    /// A new life has only the first map; a locked map asks its price, refuses when money is short, and once paid its button enters the Steal scene.
     [Fact]
     public void LockedMapUnlocksForItsPrice()
     {
-        StartMain(d => { d.Maps[1] = false; d.Money = 50_000; });
+        StartMain(d => d.Money = 50_000);
         Assert.Contains("未解锁", Look(MapButton + 2));
+        Assert.Contains("未解锁", Look(MapButton + 3));
         Click(MapButton + 2);
         Assert.Contains("解锁该地图需花费10万元", Look(Ask));
         Click(Confirm);
@@ -228,16 +231,16 @@ public class StealTests : Play
         Go(0, 1);
         ClickText("保险柜*");
         ClickText("使用隐身衣");
-        Assert.Contains("46700元", Look(Alert));
+        Assert.Contains("47700元", Look(Alert));
         Steal("电视机(", 2);
         Wait(7.8f);
         Click(Jail);
         Wait(0.8f);
-        Assert.Contains("身上搜出赃物46,700元，没捡成的东西值4,000元。法院判你入狱4年，并处罚款46,700元。", Look(Jail + "/Text2"));
+        Assert.Contains("身上搜出赃物47,700元，没捡成的东西值4,000元。法院判你入狱4年1个月，并处罚款47,700元。", Look(Jail + "/Text2"));
         Click(Jail + "/Button");
         Assert.Contains("坐牢时间过长", Look(Ask));
         Click(Ask + "/ButtonCancel");
-        Assert.Equal((953_300L, 91, 70L, 4L, true), (Data.Money, Data.Health, Data.Age, Data.JailYears, Data.StayAtJailForever));
+        Assert.Equal((952_300L, 91, 70L, 4L, true), (Data.Money, Data.Health, Data.Age, Data.JailYears, Data.StayAtJailForever));
         Assert.NotNull(Engine.Find(Sm));
 
         (Data.Health, Data.Age, Data.StayAtJailForever) = (6, 60, false);

@@ -28,7 +28,7 @@ namespace UnityEngine.Networking
     {
     }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         public static TimeSpan Timeout = TimeSpan.FromSeconds(5);
 
@@ -75,6 +75,11 @@ namespace UnityEngine.Networking
                 isNetworkError = true;
             }
             return new AsyncOperation { isDone = true };
+        }
+
+        /// <summary>Nothing native to release here; the HTTP client and response are disposed in SendWebRequest.</summary>
+        public void Dispose()
+        {
         }
     }
 }
