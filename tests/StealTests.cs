@@ -14,7 +14,7 @@ public class StealTests : Play
 
     private static MapData Map => (MapData)typeof(StealManager).GetField("mapData", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Manager);
 
-    /// Enters the map with a fixed seed, so its crowds and items don't hang on what the new life drew.
+    /// Unlocks and enters the map with a fixed seed, so its crowds and items don't hang on what the new life drew.
     private static void Enter(int map, Action<GameData> setUp = null)
     {
         StartMain(d => { d.Maps[map - 1] = true; setUp?.Invoke(d); });
